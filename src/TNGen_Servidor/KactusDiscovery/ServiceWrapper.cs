@@ -1,0 +1,14 @@
+namespace KactusDiscovery
+{
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string servidor, string servicio)
+        {
+            System.ServiceModel.NetTcpBinding binding = new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None);
+            System.ServiceModel.EndpointAddress direccion = new System.ServiceModel.EndpointAddress("net.tcp://" + servidor + "/" + servicio);
+            Channel = new System.ServiceModel.ChannelFactory<T>(binding, direccion).CreateChannel();
+        }
+    }
+}
