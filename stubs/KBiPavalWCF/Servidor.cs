@@ -39,6 +39,12 @@ namespace KBiPavalWCF
                 throw new FaultException("La sesion no ha iniciado: llame primero a ProgramLogin");
         }
 
+        private static List<object[]> Consultar(string sql, object[] valores)
+        {
+            int afectadas;
+            return Consultar(sql, valores, out afectadas);
+        }
+
         // Runs sql with its ? bound in order to the values ("" binds nothing); a database error is a fault.
         private static List<object[]> Consultar(string sql, object[] valores, out int afectadas)
         {
@@ -156,8 +162,7 @@ namespace KBiPavalWCF
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Validar();
-            int afectadas;
-            List<object[]> filas = Consultar(CommandText == "" ? "select * from " + ProviderName : CommandText, Params, out afectadas);
+            List<object[]> filas = Consultar(CommandText == "" ? "select * from " + ProviderName : CommandText, Params);
             if (Count >= 0 && filas.Count > Count)
                 filas.RemoveRange(Count, filas.Count - Count);
             RecsOut = filas.Count;
@@ -167,29 +172,25 @@ namespace KBiPavalWCF
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
             Validar();
-            int afectadas;
-            Consultar(CommandText, Params as object[] ?? new[] { Params }, out afectadas);
+            Consultar(CommandText, Params as object[] ?? new[] { Params });
         }
 
         public object AS_GetProviderNames()
         {
             Validar();
-            int afectadas;
-            return Texto(Consultar("select name from sqlite_master where type = 'table' order by name", null, out afectadas));
+            return Texto(Consultar("select name from sqlite_master where type = 'table' order by name", null));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             Validar();
-            int afectadas;
-            return Texto(Consultar("select name from pragma_table_info(?)", new object[] { ProviderName }, out afectadas));
+            return Texto(Consultar("select name from pragma_table_info(?)", new object[] { ProviderName }));
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Validar();
-            int afectadas;
-            return Texto(Consultar("select * from " + ProviderName, null, out afectadas).FindAll(fila => Convert.ToString(fila[0]) == Convert.ToString(Row)));
+            return Texto(Consultar("select * from " + ProviderName, null).FindAll(fila => Convert.ToString(fila[0]) == Convert.ToString(Row)));
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
@@ -207,8 +208,7 @@ namespace KBiPavalWCF
                 string[] valores = linea.Split('\t');
                 try
                 {
-                    int afectadas;
-                    Consultar("insert into " + ProviderName + " values (" + string.Join(", ", Array.ConvertAll(valores, v => "?")) + ")", valores, out afectadas);
+                    Consultar("insert into " + ProviderName + " values (" + string.Join(", ", Array.ConvertAll(valores, v => "?")) + ")", valores);
                 }
                 catch (FaultException ex)
                 {
