@@ -427,8 +427,7 @@ namespace KBiPavalBD
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                int iRes = com.GenerarRMT(arrDataIN);
-                return iRes;
+                return com.GenerarRMT(arrDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
