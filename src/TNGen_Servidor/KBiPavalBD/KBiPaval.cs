@@ -280,9 +280,9 @@ namespace KBiPavalBD
                 g_data_in = p_data_in;
                 object[] arr = (object[])p_data_in;
                 object[] output;
-                int b = com.ProgramLogin(arr, out output, out p_txtError);
+                int iRes = com.ProgramLogin(arr, out output, out p_txtError);
                 p_data_out = output;
-                return b;
+                return iRes;
             }
 
             catch (System.ServiceModel.FaultException ex)
@@ -321,9 +321,9 @@ namespace KBiPavalBD
             try
             {
                 object[] output;
-                int b = com.Generic(arr, out output);
+                int iRes = com.Generic(arr, out output);
                 pDataOUT = output;
-                return b;
+                return iRes;
             }
 
             catch (System.ServiceModel.FaultException ex)
