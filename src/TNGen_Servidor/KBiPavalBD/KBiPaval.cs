@@ -99,10 +99,10 @@ namespace KBiPavalBD
 
             try
             {
-                object data_in;
-                data_in = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_aux, ref OwnerData);
+                object res;
+                res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_aux, ref OwnerData);
                 Params = "";
-                return data_in;
+                return res;
 
             }
             catch (System.ServiceModel.FaultException ex)
@@ -112,18 +112,18 @@ namespace KBiPavalBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object data_in;
-                data_in = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_aux, ref OwnerData);
+                object res;
+                res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_aux, ref OwnerData);
                 Params = "";
-                return data_in;
+                return res;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object data_in;
-                data_in = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_aux, ref OwnerData);
+                object res;
+                res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref params_aux, ref OwnerData);
                 Params = "";
-                return data_in;
+                return res;
             }
             catch (Exception ex)
             {
