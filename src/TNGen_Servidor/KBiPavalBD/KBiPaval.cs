@@ -15,8 +15,8 @@ namespace KBiPavalBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_Servidor;
+        string g_Servicio;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KBiPaval()
@@ -26,15 +26,15 @@ namespace KBiPavalBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = valueA;
+            g_Servicio = valueB;
             com = new ServiceWrapper<IKBiPavalWCF>(valueA, valueB).Channel;
         }
 
